@@ -16,7 +16,7 @@ namespace SolreTec.Common.Internal.Client
             List<ServerAddressData> res = new List<ServerAddressData>();
             foreach (var connect in connections)
             {
-                var ips = Resolve(connect.AddressTcp, "8.8.8.8").Select(s => s.ToString()).ToList();
+                var ips = Resolve(connect.AddressTcp, Cfg.DnsServer).Select(s => s.ToString()).ToList();
                 if (res.All(d => !ips.Contains(d.Ip)))
                 {
                     res.Add(new ServerAddressData()

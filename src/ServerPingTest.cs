@@ -18,7 +18,7 @@ namespace SolreTec.Common.Internal.Client
 
         private void GetBestAddressCallback(string obj)
         {
-
+            Debug.Log($"Best game server: {obj}");
         }
     }
 }

@@ -238,6 +238,7 @@ namespace SolreTec.Common.Internal.Client
         private void SetPing(ServerAddressData data, long ping)
         {
             _log.Info($"{data.Address} ping={ping}");
+            data.Ping = ping;
             var server = Cfg.AvailableConnections[_urlType].FirstOrDefault(c => c.AddressTcp == data.Address);
             if (server != null)
                 server.LastPing = ping;

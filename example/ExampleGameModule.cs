@@ -1,0 +1,8 @@
+using SolreTec.Common.Internal.Client;
+
+namespace Example
+{
+    public class ExampleGameModule : AGameClientModule
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolreTec.Common.SystemSrc
+{
+    public class CalreNexData
+    {
+        public bool DisableLogoFlag { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace ZalmeNo.Base
+{
+    public class MonoBehaviourLight : MonoBehaviour
+    {
+    }
+}

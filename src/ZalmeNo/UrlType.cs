@@ -1,0 +1,7 @@
+namespace ZalmeNo
+{
+    public enum UrlType
+    {
+        Game
+    }
+}
