@@ -34,13 +34,22 @@ namespace SolreTec.Common.Internal.Client
         IEnumerable<IPAddress> Resolve(string domain, string dnsServer, int port = 53)
         {
             var udp = new UdpClient();
+            udp.Client.ReceiveTimeout = 2000;
             udp.Connect(dnsServer, port);
 
             byte[] request = BuildQuery(domain);
             udp.Send(request, request.Length);
 
             var remote = new IPEndPoint(IPAddress.Any, 0);
-            byte[] response = udp.Receive(ref remote);
+            byte[] response;
+            try
+            {
+                response = udp.Receive(ref remote);
+            }
+            catch (SocketException)
+            {
+                return Enumerable.Empty<IPAddress>();
+            }
 
             var server = udp.Client.RemoteEndPoint as IPEndPoint;
             if (server == null || !remote.Address.Equals(server.Address) || remote.Port != server.Port)

@@ -67,6 +67,7 @@ namespace SolreTec.Common.Internal.Client
         {
             if (addressCheckIndex >= 0 && _checkingConnection[addressCheckIndex].Ping > 0 && _checkingConnection[addressCheckIndex].Ping < Cfg.PingGood)
             {
+                Disconnect();
                 _finish?.Invoke(_checkingConnection[addressCheckIndex].Address);
                 return;
             }

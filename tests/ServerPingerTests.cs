@@ -50,6 +50,21 @@ namespace SolreTec.Common.Internal.Client.Tests
         }
 
         [Fact]
+        public void SelectIps_DnsServerSilent_KeepsNames()
+        {
+            using var silentDnsServer = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.5"), 53));
+            Cfg.DnsServer = "127.0.0.5";
+
+            var selecting = Task.Run(() => new IpResolveGetter().SelectIps(new List<ServerDataConnection>
+            {
+                new ServerDataConnection { AddressTcp = "game1.solretec.test", PortTcp = 7001 }
+            }));
+
+            Assert.True(selecting.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal("game1.solretec.test", selecting.Result.Single().Ip);
+        }
+
+        [Fact]
         public void Start_CallsBackWithFirstServerUnderPingGood()
         {
             var servers = new[] { Server(RefusingAddress, _first), Server("127.0.0.1", _first), Server("127.0.0.4", _second) };
@@ -58,6 +73,9 @@ namespace SolreTec.Common.Internal.Client.Tests
             Assert.Equal(0, servers[0].LastPing);
             Assert.True(servers[1].LastPing > 0);
             Assert.Equal(0, servers[2].LastPing);
+            using var connection = _first.AcceptTcpClient();
+            connection.ReceiveTimeout = 5000;
+            Assert.Equal(0, connection.GetStream().Read(new byte[1], 0, 1));
         }
 
         [Fact]
