@@ -16,9 +16,9 @@ namespace SolreTec.Common.Internal.Client
             serverPinger.Start(_urlType, GetBestAddressCallback);
         }
 
-        private void GetBestAddressCallback(string obj)
+        private void GetBestAddressCallback(string address)
         {
-            Debug.Log($"Best game server: {obj}");
+            Debug.Log($"Best game server: {address}");
         }
     }
 }
