@@ -75,7 +75,7 @@ namespace SolreTec.Common.Internal.Client
             addressCheckIndex++;
             if (addressCheckIndex < _checkingConnection.Count)
             {
-                GetPingRequest(_checkingConnection[addressCheckIndex], addressCheckIndex, CheckServerOrSelect, true);
+                CheckServer(_checkingConnection[addressCheckIndex], addressCheckIndex, CheckServerOrSelect, true);
                 return;
             }
 
@@ -83,7 +83,7 @@ namespace SolreTec.Common.Internal.Client
         }
         
         
-        private void GetPingRequest(ServerAddressData connect, int index, Action<int> callback, bool fastPing)
+        private void CheckServer(ServerAddressData connect, int index, Action<int> callback, bool fastPing)
         {
             _log.Debug($"Pinging [{connect.Address}:{connect.Port}]...");
 
