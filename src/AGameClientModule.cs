@@ -67,15 +67,15 @@ namespace SolreTec.Common.Internal.Client
                 try
                 {
                     Settings.Model.Set(string.Format("P{0}Currency", balance.Place), balance.Currency);
-                    Settings.Model.SilentSet(string.Format("P{0}BalanceReal", balance.Place), (long) balance.Value);
+                    Settings.Model.SilentSet(string.Format("P{0}BalanceReal", balance.Place), balance.Value);
                     var offset = Settings.Model.GetLong(string.Format("P{0}BalanceOffset", balance.Place), 0);
-                    var realBalance = (long) balance.Value + offset;
+                    var realBalance = balance.Value + offset;
                     if (realBalance < 0 && !Settings.Model.GetBool(string.Format("P{0}WinOffsetBlock", balance.Place), false))
                     {
                         Settings.Model.Set(string.Format("P{0}BalanceOffset", balance.Place), offset - realBalance);
                         Settings.Model.EventManager.Invoke(string.Format("OnP{0}WinOffset", balance.Place), Math.Abs(realBalance));
                     }
-                    Settings.Model.Set(string.Format("P{0}Balance", balance.Place), (long) balance.Value + Settings.Model.GetLong(string.Format("P{0}BalanceOffset", balance.Place), 0));
+                    Settings.Model.Set(string.Format("P{0}Balance", balance.Place), balance.Value + Settings.Model.GetLong(string.Format("P{0}BalanceOffset", balance.Place), 0));
                 }
                 catch (Exception e)
                 {
